@@ -1,0 +1,25 @@
+using System;
+
+namespace CyrodorComponentes.MultiSelectComponent.Dtos
+{
+    public class SearchableDropdownItemViewModel<T>
+    {
+        //
+        // Resumen:
+        //     Gets or sets the identifier.
+        public Guid Identifier { get; set; }
+
+        //
+        // Resumen:
+        //     Gets or sets the item.
+        public T Item { get; set; } = default(T);
+        /// <summary>
+        /// Each wrapper gets a fresh Guid, so two wrappers of equal items still differ.
+        /// </summary>
+        public SearchableDropdownItemViewModel(T Item)
+        {
+            this.Item = Item;
+            Identifier = Guid.NewGuid();
+        }
+    }
+}
