@@ -1,0 +1,24 @@
+namespace Cyrodor.Components.MultiSelectComponent.Tests;
+
+public class SearchableSingleDropdownOfflineTests : BunitContext
+{
+    public SearchableSingleDropdownOfflineTests() => JSInterop.Mode = JSRuntimeMode.Loose;
+
+    [Fact]
+    public void ListsTheDatasourceAndPicksAnItem()
+    {
+        string? picked = null;
+        var cut = Render<SearchableSingleDropdownOffline<string, string>>(p => p
+            .Add(x => x.Datasource, new[] { "Ada", "Grace", "Linus" })
+            .Add(x => x.TextSelector, s => s)
+            .Add(x => x.OutputSelector, s => s)
+            .Add(x => x.SelectedOptionChanged, (string? s) => picked = s));
+
+        var labels = cut.FindAll("li.custom-select-item label");
+        Assert.Equal(new[] { "Ada", "Grace", "Linus" }, labels.Select(l => l.TextContent.Trim()));
+
+        labels[1].Click();
+
+        Assert.Equal("Grace", picked);
+    }
+}
