@@ -21,4 +21,16 @@ public class SearchableSingleDropdownOfflineTests : BunitContext
 
         Assert.Equal("Grace", picked);
     }
+
+    [Fact]
+    public void IsDescindingTrueListsInReversedOrder()
+    {
+        var cut = Render<SearchableSingleDropdownOffline<string, string>>(p => p
+            .Add(x => x.Datasource, new[] { "Grace", "Ada", "Linus" })
+            .Add(x => x.IsDescinding, true)
+            .Add(x => x.TextSelector, s => s)
+            .Add(x => x.OutputSelector, s => s));
+
+        Assert.Equal(new[] { "Linus", "Grace", "Ada" }, cut.FindAll("li.custom-select-item label").Select(l => l.TextContent.Trim()));
+    }
 }
