@@ -8,8 +8,14 @@ public class SearchableSingleDropdownTests : BunitContext
     static readonly string[] Names = ["Ada", "Alan", "Grace", "Linus"];
 
     readonly List<(string Text, int Take, int Skip)> calls = [];
+    readonly BunitJSModuleInterop module;
 
-    public SearchableSingleDropdownTests() => JSInterop.Mode = JSRuntimeMode.Loose;
+    public SearchableSingleDropdownTests()
+    {
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        module = JSInterop.SetupModule(
+            "./_content/Cyrodor.Components.MultiSelectComponent/CyrodorSearchableDropdown.js?v=" + MultiSelectVersion.Current);
+    }
 
     Task<SearchableDropDownDto<string>> Search(string text, int take, int skip)
     {
@@ -47,6 +53,28 @@ public class SearchableSingleDropdownTests : BunitContext
 
         await cut.Find("li.custom-select-item label").ClickAsync(new());
         Assert.Equal("GRACE", picked);
+    }
+
+    [Fact]
+    public async Task InitsTheModuleClearsTheSearchOnOpeningAndHidesAfterAPick()
+    {
+        var cut = RenderDropdown(p => p.Add(x => x.ClearSearchValueAfterExpanding, true));
+        var id = cut.Find("button.sd-toggle").Id;
+
+        Assert.Equal(id, module.VerifyInvoke("init").Arguments[1]);
+
+        cut.Find("input[type=search]").Input("gr");
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll("li.custom-select-item")), TimeSpan.FromSeconds(3));
+
+        await cut.InvokeAsync(() => cut.Instance.SetMenuOpen(true));
+
+        Assert.Equal("", calls[^1].Text);
+        Assert.Equal(Names, Items(cut));
+        Assert.Equal("true", cut.Find("button.sd-toggle").GetAttribute("aria-expanded"));
+
+        await cut.Find("li.custom-select-item label").ClickAsync(new());
+
+        Assert.Equal(id, module.VerifyInvoke("hide").Arguments[0]);
     }
 
     [Fact]
