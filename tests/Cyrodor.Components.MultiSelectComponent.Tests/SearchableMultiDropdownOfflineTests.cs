@@ -36,6 +36,31 @@ public class SearchableMultiDropdownOfflineTests : BunitContext
     }
 
     [Fact]
+    public void ParentEmptyingTheSelectionClearsTheSearch()
+    {
+        var cut = RenderDropdown(["Linus"], _ => { });
+        cut.Find("input[type=search]").Input("gr");
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll("li.custom-select-item")), TimeSpan.FromSeconds(3));
+
+        cut.Render(p => p.Add(x => x.SelectedOptions, []));
+
+        Assert.Equal(Names.Length, cut.FindAll("li.custom-select-item").Count);
+    }
+
+    [Fact]
+    public void PresetSelectionShowsItsChipsUnderACustomOutputEquality()
+    {
+        var cut = Render<SearchableMultiDropdownOffline<string, string>>(p => p
+            .Add(x => x.Datasource, Names)
+            .Add(x => x.SelectedOptions, ["ada"])
+            .Add(x => x.OutputEquality, (a, b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase))
+            .Add(x => x.TextSelector, s => s)
+            .Add(x => x.OutputSelector, s => s));
+
+        Assert.Equal("Ada", cut.Find(".selected-item label").TextContent.Trim());
+    }
+
+    [Fact]
     public void SelectAllAddsOnlyUpToMaxSelectionCount()
     {
         List<string> selected = ["Linus"];

@@ -23,6 +23,22 @@ public class SearchableSingleDropdownOfflineTests : BunitContext
     }
 
     [Fact]
+    public void ParentResetWhileAnItemIsShownClearsTheSearch()
+    {
+        var cut = Render<SearchableSingleDropdownOffline<string, string>>(p => p
+            .Add(x => x.Datasource, new[] { "Ada", "Grace", "Linus" })
+            .Add(x => x.SelectedOption, "Linus")
+            .Add(x => x.TextSelector, s => s)
+            .Add(x => x.OutputSelector, s => s));
+        cut.Find("input[type=search]").Input("gr");
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll("li.custom-select-item")), TimeSpan.FromSeconds(3));
+
+        cut.Render(p => p.Add(x => x.SelectedOption, null));
+
+        Assert.Equal(3, cut.FindAll("li.custom-select-item").Count);
+    }
+
+    [Fact]
     public void IsDescindingTrueListsInReversedOrder()
     {
         var cut = Render<SearchableSingleDropdownOffline<string, string>>(p => p

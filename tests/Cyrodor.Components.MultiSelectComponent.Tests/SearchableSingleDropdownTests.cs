@@ -95,6 +95,18 @@ public class SearchableSingleDropdownTests : BunitContext
     }
 
     [Fact]
+    public void ParentResetWhileAnItemIsShownClearsTheSearch()
+    {
+        var cut = RenderDropdown(p => p.Add(x => x.SelectedOption, "LINUS"));
+        cut.Find("input[type=search]").Input("gr");
+        cut.WaitForAssertion(() => Assert.Equal(["Grace"], Items(cut)), TimeSpan.FromSeconds(3));
+
+        cut.Render(p => p.Add(x => x.SelectedOption, null));
+
+        Assert.Equal(Names, Items(cut));
+    }
+
+    [Fact]
     public void TextShorterThanMinCharacterCountIsSentAsEmpty()
     {
         RenderDropdown(p => p.Add(x => x.SearchValue, "ab").Add(x => x.MinCharacterCount, 3));

@@ -58,6 +58,7 @@ namespace Cyrodor.Components.MultiSelectComponent
                 if (SearchValue.Length >= MinCharacterCount)
                 {
                     await ClearSearchAsync();
+                    UpdateFilteredData();
                     await RefreshVirtualizeAsync();
                 }
             }
@@ -71,6 +72,7 @@ namespace Cyrodor.Components.MultiSelectComponent
                 if (SearchValue.Length >= MinCharacterCount)
                 {
                     await ClearSearchAsync();
+                    UpdateFilteredData();
                     await RefreshVirtualizeAsync();
                 }
             }

@@ -175,9 +175,9 @@ public partial class SearchableMultiDropdownWithSelectAll<TInput, TOutput> : Com
         if ((bool)e.Value)
         {
             SelectAllChecked = true;
-            // Asks for everything in one call, with int.MaxValue as page size and skip 0, using
-            // SearchValue as typed.
-            var data = (await SearchDataConsumer(SearchValue, int.MaxValue, 0))
+            // Asks for everything in one call, with int.MaxValue as page size and skip 0. Below
+            // MinCharacterCount the empty search is sent, as LoadData does for the list shown.
+            var data = (await SearchDataConsumer(SearchValue.Length >= MinCharacterCount ? SearchValue : "", int.MaxValue, 0))
                             .Items?
                             .OfType<TInput>()
                             .ToList() ?? new List<TInput>();
@@ -216,7 +216,7 @@ public partial class SearchableMultiDropdownWithSelectAll<TInput, TOutput> : Com
 
             // Unticking removes only the items matching the current search. Selections outside
             // that result stay.
-            var data = (await SearchDataConsumer(SearchValue, int.MaxValue, 0))
+            var data = (await SearchDataConsumer(SearchValue.Length >= MinCharacterCount ? SearchValue : "", int.MaxValue, 0))
                 .Items?.OfType<TInput>().ToList() ?? new List<TInput>();
 
             foreach (var item in data)
@@ -326,6 +326,8 @@ public partial class SearchableMultiDropdownWithSelectAll<TInput, TOutput> : Com
     /// </remarks>
     protected async override Task OnParametersSetAsync()
     {
+        // A parent that binds a null list passes null again on each re-render.
+        SelectedOptions ??= new List<TOutput>();
         // The parent emptied the selection, so the local copy is cleared. An active search is also
         // reset and the list reloaded from page zero.
         if (this.SelectedOptions.Count == 0 && this.LocalSelected.Count > 0)
@@ -338,7 +340,7 @@ public partial class SearchableMultiDropdownWithSelectAll<TInput, TOutput> : Com
                 await virtualizeRef.RefreshDataAsync();
             }
         }
-        else if (this.SelectedOptions.Except(this.LocalSelected.Select(OutputSelector)).Count() > 0)
+        else if (this.SelectedOptions.Except(this.LocalSelected.Select(OutputSelector), EqualityComparer<TOutput>.Create(OutputEquality, _ => 0)).Count() > 0)
         {
             await this.LoadSelectedData();
             if (SearchValue.Length >= MinCharacterCount)
@@ -502,7 +504,7 @@ public partial class SearchableMultiDropdownWithSelectAll<TInput, TOutput> : Com
 
         // check Whether SelectAll is checked
 
-        var data = (await SearchDataConsumer(SearchValue, int.MaxValue, 0))
+        var data = (await SearchDataConsumer(SearchValue.Length >= MinCharacterCount ? SearchValue : "", int.MaxValue, 0))
             .Items?.OfType<TInput>().ToList() ?? new List<TInput>();
 
         SelectAllChecked = data.All(d => SelectedOptions.Contains(OutputSelector(d),
@@ -527,13 +529,15 @@ public partial class SearchableMultiDropdownWithSelectAll<TInput, TOutput> : Com
         {
             // The timer callback runs off the renderer's context, so the refresh and re-render go
             // through InvokeAsync.
-            this._debounceTimer = new Timer(async _ =>
+            System.Threading.Timer? debounceTimer = null;
+            this._debounceTimer = debounceTimer = new Timer(async _ =>
             {
                 // Invalidate cached data before making a remote query
                 this._cache = new Dictionary<int, List<TInput>>();
                 await InvokeAsync(virtualizeRef.RefreshDataAsync);
                 await InvokeAsync(this.StateHasChanged);
-                this._debounceTimer.Dispose();
+                // Disposes this callback's own timer; the field may already hold a newer one.
+                debounceTimer!.Dispose();
             }, null, 500, Timeout.Infinite);
 
             this.previousIsEmpty = false;
@@ -623,12 +627,15 @@ public partial class SearchableMultiDropdownWithSelectAll<TInput, TOutput> : Com
     /// <returns>A <see cref="ValueTask"/> representing the asynchronous dispose operation.</returns>
     async ValueTask IAsyncDisposable.DisposeAsync()
     {
+        _debounceTimer?.Dispose();
+        dotNetHelper?.Dispose();
         // The module exists only after the first render, so disposal before then skips
         // unregistering.
         if (module is not null)
         {
             await module.InvokeVoidAsync("buttonClickEvent", this.DropdownButton, this.SelectIdentifier, true);
             await module.InvokeVoidAsync("clickOutsideHandler", this.DropdownMenu, this.SelectIdentifier, true);
+            await module.DisposeAsync();
         }
     }
 

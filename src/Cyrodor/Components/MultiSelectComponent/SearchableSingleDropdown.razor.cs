@@ -48,7 +48,7 @@ public partial class SearchableSingleDropdown<TInput, TOutput> : PagedSearchable
         try
         {
             if ((SelectedOption is null || OutputEquality(SelectedOption, OutputDefaultValue)) &&
-                LocalSelected is not null && InputEquality(LocalSelected, InputDefaultValue))
+                LocalSelected is not null && InputEquality(LocalSelected, InputDefaultValue) is false)
             {
                 LocalSelected = InputDefaultValue;
                 if (SearchValue.Length >= MinCharacterCount)

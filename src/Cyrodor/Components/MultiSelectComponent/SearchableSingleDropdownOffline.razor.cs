@@ -53,12 +53,13 @@ public partial class SearchableSingleDropdownOffline<TInput, TOutput> : OfflineS
         }
 
         if ((SelectedOption is null || OutputEquality(SelectedOption, OutputDefaultValue)) &&
-            LocalSelected is not null && InputEquality(LocalSelected, InputDefaultValue))
+            LocalSelected is not null && InputEquality(LocalSelected, InputDefaultValue) is false)
         {
             LocalSelected = InputDefaultValue;
             if (SearchValue.Length >= MinCharacterCount)
             {
                 await ClearSearchAsync();
+                UpdateFilteredData();
                 await RefreshVirtualizeAsync();
             }
         }
@@ -70,6 +71,7 @@ public partial class SearchableSingleDropdownOffline<TInput, TOutput> : OfflineS
             if (SearchValue.Length >= MinCharacterCount)
             {
                 await ClearSearchAsync();
+                UpdateFilteredData();
                 await RefreshVirtualizeAsync();
             }
         }

@@ -253,8 +253,10 @@ namespace Cyrodor.Components.MultiSelectComponent.Base
             }
             catch (Exception)
             {
-                // On failure the module stays null. CloseMenuAsync, ClearSearchAsync and
-                // DisposeAsync then skip their script calls and the component still renders.
+                // On failure a module that did import is released here, and the field is set to
+                // null. CloseMenuAsync, ClearSearchAsync and DisposeAsync then skip their script
+                // calls and the component still renders.
+                if (module is not null) await module.DisposeAsync();
                 module = null!;
             }
         }
