@@ -58,8 +58,7 @@ namespace Cyrodor.Components.MultiSelectComponent
                 if (SearchValue.Length >= MinCharacterCount)
                 {
                     await ClearSearchAsync();
-                    UpdateFilteredData();
-                    await RefreshVirtualizeAsync();
+                    await RefreshForSearchAsync();
                 }
             }
             else if (!SelectionMatches(SelectedOptions, LocalSelected))
@@ -72,8 +71,7 @@ namespace Cyrodor.Components.MultiSelectComponent
                 if (SearchValue.Length >= MinCharacterCount)
                 {
                     await ClearSearchAsync();
-                    UpdateFilteredData();
-                    await RefreshVirtualizeAsync();
+                    await RefreshForSearchAsync();
                 }
             }
 

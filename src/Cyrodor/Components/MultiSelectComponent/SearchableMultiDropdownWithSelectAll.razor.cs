@@ -134,6 +134,12 @@ public partial class SearchableMultiDropdownWithSelectAll<TInput, TOutput> : Com
             return LocalSelected;
         }
     }
+    /// <summary>
+    /// The search text sent to <see cref="SearchDataConsumer"/>: empty below
+    /// <see cref="MinCharacterCount"/>. LoadData and Select All both send it, so Select All acts
+    /// on the list shown.
+    /// </summary>
+    private string EffectiveSearchValue => SearchValue.Length >= MinCharacterCount ? SearchValue : "";
     private string MenuClass
     {
         get
@@ -175,9 +181,8 @@ public partial class SearchableMultiDropdownWithSelectAll<TInput, TOutput> : Com
         if ((bool)e.Value)
         {
             SelectAllChecked = true;
-            // Asks for everything in one call, with int.MaxValue as page size and skip 0. Below
-            // MinCharacterCount the empty search is sent, as LoadData does for the list shown.
-            var data = (await SearchDataConsumer(SearchValue.Length >= MinCharacterCount ? SearchValue : "", int.MaxValue, 0))
+            // Asks for everything in one call, with int.MaxValue as page size and skip 0.
+            var data = (await SearchDataConsumer(EffectiveSearchValue, int.MaxValue, 0))
                             .Items?
                             .OfType<TInput>()
                             .ToList() ?? new List<TInput>();
@@ -216,7 +221,7 @@ public partial class SearchableMultiDropdownWithSelectAll<TInput, TOutput> : Com
 
             // Unticking removes only the items matching the current search. Selections outside
             // that result stay.
-            var data = (await SearchDataConsumer(SearchValue.Length >= MinCharacterCount ? SearchValue : "", int.MaxValue, 0))
+            var data = (await SearchDataConsumer(EffectiveSearchValue, int.MaxValue, 0))
                 .Items?.OfType<TInput>().ToList() ?? new List<TInput>();
 
             foreach (var item in data)
@@ -396,12 +401,9 @@ public partial class SearchableMultiDropdownWithSelectAll<TInput, TOutput> : Com
                 {
                     try
                     {
-                        var searchValue = this.SearchValue.Length >= MinCharacterCount
-                            ? this.SearchValue : "";
-
                         // Below MinCharacterCount an empty search string is sent, so the
                         // unfiltered list is paged. The skip is the page number times PageSize.
-                        var result = await this.SearchDataConsumer(searchValue, PageSize, currentPageIndex * PageSize);
+                        var result = await this.SearchDataConsumer(EffectiveSearchValue, PageSize, currentPageIndex * PageSize);
 
                         // Only pages fetched from the server update the total. Pages served from
                         // the cache keep whatever total the last fetch set.
@@ -504,7 +506,7 @@ public partial class SearchableMultiDropdownWithSelectAll<TInput, TOutput> : Com
 
         // check Whether SelectAll is checked
 
-        var data = (await SearchDataConsumer(SearchValue.Length >= MinCharacterCount ? SearchValue : "", int.MaxValue, 0))
+        var data = (await SearchDataConsumer(EffectiveSearchValue, int.MaxValue, 0))
             .Items?.OfType<TInput>().ToList() ?? new List<TInput>();
 
         SelectAllChecked = data.All(d => SelectedOptions.Contains(OutputSelector(d),

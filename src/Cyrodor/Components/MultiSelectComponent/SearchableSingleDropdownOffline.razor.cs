@@ -59,8 +59,7 @@ public partial class SearchableSingleDropdownOffline<TInput, TOutput> : OfflineS
             if (SearchValue.Length >= MinCharacterCount)
             {
                 await ClearSearchAsync();
-                UpdateFilteredData();
-                await RefreshVirtualizeAsync();
+                await RefreshForSearchAsync();
             }
         }
         else if (SelectedOption is not null && OutputEquality(SelectedOption, OutputDefaultValue) is false && (LocalSelected is null || OutputEquality(SelectedOption, OutputSelector(LocalSelected)) is false))
@@ -71,8 +70,7 @@ public partial class SearchableSingleDropdownOffline<TInput, TOutput> : OfflineS
             if (SearchValue.Length >= MinCharacterCount)
             {
                 await ClearSearchAsync();
-                UpdateFilteredData();
-                await RefreshVirtualizeAsync();
+                await RefreshForSearchAsync();
             }
         }
     }
