@@ -386,11 +386,9 @@ public partial class SearchableMultiDropdownWithSelectAll<TInput, TOutput> : Com
 
             // Worked example with PageSize 20, StartIndex 45 and Count 10: pageIndex is 2 and
             // pagesToLoad is (54 / 20) + 1 = 3, so pages 2, 3 and 4 are read from the cache or
-            // fetched. The Range call only supplies that count, because Count() returns its second
-            // argument.
+            // fetched.
             var pageIndex = request.StartIndex / PageSize;
-            var pagesToLoad = Enumerable
-                .Range(pageIndex + 1, ((request.Count + request.StartIndex - 1) / PageSize) + 1).Count();
+            var pagesToLoad = ((request.Count + request.StartIndex - 1) / PageSize) + 1;
 
             var items = new List<TInput>();
             for (int i = 0; i < pagesToLoad; i++)
