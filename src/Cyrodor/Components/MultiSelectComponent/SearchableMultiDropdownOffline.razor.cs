@@ -40,9 +40,7 @@ namespace Cyrodor.Components.MultiSelectComponent
 
             // A new datasource resets the search and reloads the virtualized list before the
             // selection is reconciled.
-            bool datasourceChanged = DatasourceChanged();
-
-            if (datasourceChanged)
+            if (DatasourceChanged())
             {
                 await ClearSearchAsync();
                 UpdateFilteredData();
@@ -82,16 +80,15 @@ namespace Cyrodor.Components.MultiSelectComponent
 
         private void RecomputeSelectAllChecked()
         {
-            var filtered = FilteredData;
             // An empty filter result always shows select-all unchecked, even if everything is
             // selected.
-            if (filtered is null || filtered.Count == 0)
+            if (FilteredData is null || FilteredData.Count == 0)
             {
                 SelectAllChecked = false;
                 return;
             }
 
-            SelectAllChecked = filtered.All(d => SelectedOptions.Contains(OutputSelector(d), OutputComparer));
+            SelectAllChecked = FilteredData.All(d => SelectedOptions.Contains(OutputSelector(d), OutputComparer));
         }
 
         private bool IsSelected(TInput item) => SelectedOptions?.Contains(OutputSelector(item), OutputComparer) ?? false;

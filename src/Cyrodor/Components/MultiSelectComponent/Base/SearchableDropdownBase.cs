@@ -383,8 +383,7 @@ namespace Cyrodor.Components.MultiSelectComponent.Base
             // from the current one.
             InvalidateSearch();
             // MinCharacterCount was filled by InitializeParameters, so it is at least 1 here.
-            var meetsMinimum = SearchValue.Length >= MinCharacterCount!;
-            if (meetsMinimum)
+            if (SearchValue.Length >= MinCharacterCount)
             {
                 await RefreshForSearchAsync();
                 await InvokeAsync(StateHasChanged);
