@@ -4,14 +4,14 @@ namespace CyrodorComponentes.MultiSelectComponent.Dtos
 {
     public class SearchableDropdownItemViewModel<T>
     {
-        //
-        // Resumen:
-        //     Gets or sets the identifier.
+        /// <summary>
+        /// Gets or sets the identifier.
+        /// </summary>
         public Guid Identifier { get; set; }
 
-        //
-        // Resumen:
-        //     Gets or sets the item.
+        /// <summary>
+        /// Gets or sets the item.
+        /// </summary>
         public T Item { get; set; } = default(T);
         /// <summary>
         /// Each wrapper gets a fresh Guid, so two wrappers of equal items still differ.
