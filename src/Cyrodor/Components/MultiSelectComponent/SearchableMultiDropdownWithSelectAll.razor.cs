@@ -529,7 +529,7 @@ public partial class SearchableMultiDropdownWithSelectAll<TInput, TOutput> : Com
         {
             // The timer callback runs off the renderer's context, so the refresh and re-render go
             // through InvokeAsync.
-            System.Threading.Timer? debounceTimer = null;
+            Timer? debounceTimer = null;
             this._debounceTimer = debounceTimer = new Timer(async _ =>
             {
                 // Invalidate cached data before making a remote query
